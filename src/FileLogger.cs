@@ -46,7 +46,7 @@ namespace Telmeria.Utility
             else
             {
                 // Existing directory is a no-op
-                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
                 File.Create(path).Close();
             }
 
