@@ -64,10 +64,16 @@ namespace Telmeria.Utility
             {
                 string log = $"[{level} | {DateTime.Now}";
                 log += $" | {method}] {message}{Environment.NewLine}";
-                _writer.Write(log);
-                // Flushing every message keeps the file current for other readers, at the cost of
-                // a write per call.
-                _writer.Flush();
+                lock (_writer)
+                {
+                    // Another logger on the same file may have written since, so each message
+                    // starts at the file's current end rather than at this stream's own position.
+                    _file.Seek(0, SeekOrigin.End);
+                    _writer.Write(log);
+                    // Flushing every message keeps the file current for other readers, at the cost
+                    // of a write per call.
+                    _writer.Flush();
+                }
             }
             catch (Exception) { }
         }

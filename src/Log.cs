@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Diagnostics;
+using System.Threading;
 
 namespace Telmeria.Utility
 {
@@ -37,10 +38,10 @@ namespace Telmeria.Utility
         {
             get
             {
-                // This lazy creation is not locked, so two threads racing on first access can each
-                // build an instance.
+                // Two threads racing on first access may each build an instance, but only the first
+                // one stored is ever handed out.
                 if (_instance == null)
-                    _instance = new Log();
+                    Interlocked.CompareExchange(ref _instance, new Log(), null);
                 return _instance;
             }
         }
@@ -50,14 +51,14 @@ namespace Telmeria.Utility
 
         public void AddLogger(LogLevel minimumLevel, ILogger logger)
         {
-            _loggers[(int)minimumLevel].Add(logger);
+            lock (_loggers)
+                _loggers[(int)minimumLevel].Add(logger);
         }
 
         public void Write(string method, LogLevel level, string message, object[] formatArgs)
         {
             string formatted = null;
-            // Registration is not done under this lock, so adding loggers while writing from other
-            // threads is not covered.
+            // Registration takes the same lock, so loggers can be added while other threads write.
             lock (_loggers)
             {
                 // Walking from the message level down to DEBUG reaches every logger whose minimum
